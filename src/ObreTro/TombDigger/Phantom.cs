@@ -185,10 +185,8 @@ namespace ObreTro.TombDigger
                 case GameManager.TimesOfDay.Morning:
                     if (State == PhantomStates.Escaping)
                     {
-                        if (PhantomTomb)
-                            SleepInTomb();
-                        else
-                            ChangeIntoCorpse();
+                        StateReactive.SetValueAndForceNotify(new Tuple<PhantomStates, PhantomStates>(State,
+                            PhantomTomb ? PhantomStates.Sleeping : PhantomStates.Corpse));
                     }
                     break;
                 case GameManager.TimesOfDay.Sundawn:
@@ -222,6 +220,7 @@ namespace ObreTro.TombDigger
                 _agentPoints.Add(gameObject.transform);
             }
             _agentPoints.Add(tomb.transform);
+            _destPoint = 0;
             _agent.isStopped = false;
 
             if (PlayerControler.Player.GoBeingCarried == GetComponent<InteractableBehaviour>())

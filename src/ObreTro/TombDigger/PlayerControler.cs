@@ -64,6 +64,7 @@ namespace ObreTro.TombDigger
             .Subscribe(paused =>
             {
                 _gamePaused = paused;
+                OnGamePause(paused);
             });
         }
         

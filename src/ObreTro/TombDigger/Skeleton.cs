@@ -95,6 +95,7 @@ namespace ObreTro.TombDigger
                             Debug.Log("<color=red>Oups Wrong key !</color>");
                             StateReactive.Value = SkeletonStates.EscapingAngry;
                             _playerComboTimer.Dispose();
+                            _playerButtonComboObserver.Dispose();
                             _playerColorCombo = new List<PlayerControler.ButtonColors>();
                             PlayerControler.HideDanceUI();
                             _gameManager.GamePauseReactive.Value = false;

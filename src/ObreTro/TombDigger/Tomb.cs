@@ -28,7 +28,7 @@ namespace ObreTro.TombDigger
         public override bool CanBeLongPressed()
         {
             return State == TombStates.Normal || State == TombStates.Opened && PlayerControler.Player.GoBeingCarried &&
-                PlayerControler.Player.GoBeingCarried.GetComponent<Skeleton>();
+                (PlayerControler.Player.GoBeingCarried.GetComponent<Skeleton>() || PlayerControler.Player.GoBeingCarried.GetComponent<Phantom>());
         }
 
         public override bool CanBePressed()
