@@ -78,8 +78,7 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius) =>
             ActiveColliders().Where(c => (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
 
-        private static IEnumerable<Collider> ActiveColliders() =>
-            Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.Components).OfType<Collider>().Where(c => c.enabled);
+        private static IEnumerable<Collider> ActiveColliders() => Object.FindObjectsOfType<Collider>().Where(c => c.enabled);
 
         // A trigger that begins to overlap another collider tells its object's scripts.
         internal static void SendTriggerEnters()
