@@ -195,6 +195,7 @@ public static class Play
 
     private static string At(Vector3 position) => $"({position.x:0.0}, {position.z:0.0})";
 
-    private static string ColourName(Color colour) =>
+    // The dance colour shown in that colour, or ? for none.
+    public static string ColourName(Color colour) =>
         Enum.GetValues<PlayerControler.ButtonColors>().Where(c => Game.ColorFromEnum(c).Equals(colour)).Select(c => c.ToString()).FirstOrDefault() ?? "?";
 }

@@ -74,11 +74,11 @@ namespace UniRx
         // The current value, then each change seen from frame to frame, until the object is destroyed.
         public static IObservable<TProperty> ObserveEveryValueChanged<TSource, TProperty>(this TSource source, Func<TSource, TProperty> propertySelector)
             where TSource : class =>
-            Rx.Defer(() => Engine.EveryUpdate
+            Engine.EveryUpdate
                 .StartWith(0)
                 .TakeWhile(_ => !(source is UnityEngine.Object target) || target)
                 .Select(_ => propertySelector(source))
-                .DistinctUntilChanged());
+                .DistinctUntilChanged();
 
         public static IObservable<Unit> OnClickAsObservable(this Button button) =>
             Rx.FromEvent<UnityEngine.Events.UnityAction, Unit>(

@@ -69,8 +69,9 @@ public abstract class GameTest
         Put(skeleton.transform.position);
         Play.Tap();
         WaitUntil(() => Play.Controls.RedButton.gameObject.activeSelf, 5);
-        var colours = new[] { Game.DanceUI.FirstColorBubble, Game.DanceUI.SecondColorBubble, Game.DanceUI.ThirdColorBubble, Game.DanceUI.FourthColorBubble }
-            .Select(b => b.gameObject.Descendants().OfComponent<UnityEngine.UI.Image>().First().color);
-        return colours.Select(c => Enum.GetValues<PlayerControler.ButtonColors>().Single(b => Game.ColorFromEnum(b).Equals(c)).ToString().ToLowerInvariant()).ToList();
+        var combo = new[] { Game.DanceUI.FirstColorBubble, Game.DanceUI.SecondColorBubble, Game.DanceUI.ThirdColorBubble, Game.DanceUI.FourthColorBubble }
+            .Select(b => Play.ColourName(b.gameObject.Descendants().OfComponent<UnityEngine.UI.Image>().First().color).ToLowerInvariant()).ToList();
+        Assert.DoesNotContain("?", combo);
+        return combo;
     }
 }
