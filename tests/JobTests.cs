@@ -192,6 +192,12 @@ public class JobTests : GameTest
         Assert.Equal(Phantom.PhantomStates.Sleeping, phantom.State);
         Assert.False(gift);
         Assert.False(Player.GoBeingCarried);
+
+        // Asleep with no tomb it is not buried: the next night it rises again.
+        WaitFor(Morning);
+        WaitFor(Sundawn);
+        Play.Wait(0.1f);
+        Assert.Equal(Phantom.PhantomStates.Escaping, phantom.State);
     }
 
     [Fact]

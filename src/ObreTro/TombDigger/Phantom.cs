@@ -191,7 +191,7 @@ namespace ObreTro.TombDigger
                     break;
                 case GameManager.TimesOfDay.Sundawn:
                     var sleepingOnWrongTomb = State == PhantomStates.Sleeping && 
-                                              !(PhantomTomb.State == PhantomTomb.PhantomTombStates.ClosedWithNiceFlowers);
+                                              !(PhantomTomb && PhantomTomb.State == PhantomTomb.PhantomTombStates.ClosedWithNiceFlowers);
                     if (State == PhantomStates.Corpse || sleepingOnWrongTomb)
                     {
                         StateReactive.SetValueAndForceNotify(
