@@ -122,8 +122,7 @@ public class GameManager : SerializedMonoBehaviour
             .Subscribe(l =>
             {
                 var nextTime = (int) TimeOfDayReactive.Value + 1;
-                var nextTime2 = (TimesOfDay) (nextTime % 5);
-                TimeOfDayReactive.SetValueAndForceNotify(nextTime2);
+                TimeOfDayReactive.SetValueAndForceNotify((TimesOfDay) (nextTime % 5));
             });
 
         TimeOfDayReactive.Subscribe(t =>
@@ -244,7 +243,7 @@ public class GameManager : SerializedMonoBehaviour
     
     private void PanicObserver(int panic)
     {
-        PanicBar.fillAmount = (float) panic / (float) MaxPanic;
+        PanicBar.fillAmount = (float) panic / MaxPanic;
         if (panic >= MaxPanic) CreditsScreen.gameObject.SetActive(true);
     }
 
@@ -287,10 +286,10 @@ public class GameManager : SerializedMonoBehaviour
                 var randomNearPosition = new Vector2(selectedTomb.transform.position.x, selectedTomb.transform.position.z) + UnityEngine.Random.insideUnitCircle * 20;
 
 
-                var spawnedMole = Instantiate(BeePrefab, new Vector3(randomNearPosition.x, 3, randomNearPosition.y), Quaternion.identity);
-                await StaticTools.IsComplete(spawnedMole.transform.DOMove(selectedTomb.transform.position, 4));
+                var spawnedBee = Instantiate(BeePrefab, new Vector3(randomNearPosition.x, 3, randomNearPosition.y), Quaternion.identity);
+                await StaticTools.IsComplete(spawnedBee.transform.DOMove(selectedTomb.transform.position, 4));
                 await Observable.Timer(TimeSpan.FromSeconds(0.5));
-                Destroy(spawnedMole.gameObject);
+                Destroy(spawnedBee.gameObject);
                 selectedTomb.StateReactive.SetValueAndForceNotify(PhantomTomb.PhantomTombStates.ClosedWithDestroyedFlowers);
             }
         }
