@@ -21,17 +21,17 @@ namespace ObreTro.TombDigger
 
         public async Task Launch(List<PlayerControler.ButtonColors> colors)
         {
-            var listOfColors = new List<Image>();
-            listOfColors.Add(FirstColorBubble);
-            listOfColors.Add(SecondColorBubble);
-            listOfColors.Add(ThirdColorBubble);
-            listOfColors.Add(FourthColorBubble);
+            var colorBubbles = new List<Image>();
+            colorBubbles.Add(FirstColorBubble);
+            colorBubbles.Add(SecondColorBubble);
+            colorBubbles.Add(ThirdColorBubble);
+            colorBubbles.Add(FourthColorBubble);
             if (colors.Count< 4)
                 throw new System.Exception("Colors array too small");
             GameManager game = FindObjectOfType<GameManager>();
-            for (int i = 0; i < listOfColors.Count; i++)
+            for (int i = 0; i < colorBubbles.Count; i++)
             {
-                Image image = listOfColors[i];
+                Image image = colorBubbles[i];
                 image.gameObject.Descendants().OfComponent<Image>().First().color = game.ColorFromEnum(colors[i]);
                 image.GetComponent<CanvasGroup>().alpha=0;
                 var seq=DOTween.Sequence();

@@ -205,21 +205,21 @@ namespace ObreTro.TombDigger
 
         private void Escape()
         {
-            var tomb = _gameManager.EscapeZones[StaticTools.GenerateRandom(_gameManager.EscapeZones.Count)];
+            var escapeZone = _gameManager.EscapeZones[StaticTools.GenerateRandom(_gameManager.EscapeZones.Count)];
             if (!_agent.enabled)
                 _agent.enabled = true;
             
             _agent.autoBraking = false;
             
             var allGraveyardEntities = _gameManager.TombsContainer.Children().ToArray();
-            var random = allGraveyardEntities.OrderBy(x => StaticTools.Rnd.Next()).Take(5);
+            var randomEntities = allGraveyardEntities.OrderBy(x => StaticTools.Rnd.Next()).Take(5);
 
             _agentPoints = new List<Transform>();
-            foreach (var gameObject in random)
+            foreach (var entity in randomEntities)
             {
-                _agentPoints.Add(gameObject.transform);
+                _agentPoints.Add(entity.transform);
             }
-            _agentPoints.Add(tomb.transform);
+            _agentPoints.Add(escapeZone.transform);
             _destPoint = 0;
             _agent.isStopped = false;
 

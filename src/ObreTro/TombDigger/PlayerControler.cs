@@ -151,10 +151,10 @@ namespace ObreTro.TombDigger
             var horizontal = CnInputManager.GetAxis("Horizontal");
             var vertical = CnInputManager.GetAxis("Vertical");
             
-            var movement = _right * MoveSpeed * Time.deltaTime * horizontal;
-            var movement2 = _forward * MoveSpeed * Time.deltaTime * vertical;
+            var horizontalMovement = _right * MoveSpeed * Time.deltaTime * horizontal;
+            var verticalMovement = _forward * MoveSpeed * Time.deltaTime * vertical;
 
-            if (movement == Vector3.zero && movement2 == Vector3.zero)
+            if (horizontalMovement == Vector3.zero && verticalMovement == Vector3.zero)
             {
                 if (IsWalking)
                 {
@@ -164,7 +164,7 @@ namespace ObreTro.TombDigger
             }
             else
             {
-                var forward = Vector3.Normalize(movement + movement2);
+                var forward = Vector3.Normalize(horizontalMovement + verticalMovement);
                 if (!IsWalking)
                 {
                     _animator.SetTrigger("Walk");
@@ -172,8 +172,8 @@ namespace ObreTro.TombDigger
                 }
 
                 Player.transform.forward = forward;
-                Player.transform.position += movement;
-                Player.transform.position += movement2;
+                Player.transform.position += horizontalMovement;
+                Player.transform.position += verticalMovement;
             }
         }
 

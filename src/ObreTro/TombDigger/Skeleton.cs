@@ -220,9 +220,9 @@ namespace ObreTro.TombDigger
 
         private void Escape()
         {
-            var randomEscapeZoneId = _gameManager.EscapeZones[StaticTools.GenerateRandom(_gameManager.EscapeZones.Count)];
+            var randomEscapeZone = _gameManager.EscapeZones[StaticTools.GenerateRandom(_gameManager.EscapeZones.Count)];
             if(!_agent.enabled) _agent.enabled = true;
-            _agent.SetDestination(randomEscapeZoneId.transform.position);
+            _agent.SetDestination(randomEscapeZone.transform.position);
             _agent.isStopped = false;
             if (PlayerControler.Player.GoBeingCarried == GetComponent<InteractableBehaviour>()) PlayerControler.Player.GoBeingCarried = null;
             if (SkeletonTomb != null)
