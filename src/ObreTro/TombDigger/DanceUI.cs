@@ -26,7 +26,7 @@ namespace ObreTro.TombDigger
             colorBubbles.Add(SecondColorBubble);
             colorBubbles.Add(ThirdColorBubble);
             colorBubbles.Add(FourthColorBubble);
-            if (colors.Count< 4)
+            if (colors.Count < colorBubbles.Count)
                 throw new System.Exception("Colors array too small");
             GameManager game = FindObjectOfType<GameManager>();
             for (int i = 0; i < colorBubbles.Count; i++)
